@@ -1,0 +1,25 @@
+using System;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace BelnoLin
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class AgreementPage : ContentPage
+    {
+        public AgreementPage()
+        {
+            InitializeComponent();
+            // The text is read once here, so later changes to Constants.Agreement do not reach a
+            // page already shown.
+            Agreement_Label.Text = Constants.Agreement;
+        }
+        async void Agree_Clicked(object sender, EventArgs e)
+        {
+            // The screen closes only after the post completes, so a failed post throws out of this
+            // async void handler and the page stays open.
+            await App.RESTService.Post<object>("api/account/AgreementAccepted", "");
+            await Navigation.PopModalAsync();
+        }
+    }
+}

@@ -1,0 +1,76 @@
+using System;
+using Newtonsoft.Json;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using ZXing.Net.Mobile.Forms;
+
+namespace BelnoLin.Views.Vehicle
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class NewVehiclePage : ContentPage
+    {
+        public NewVehiclePage()
+        {
+            InitializeComponent();
+            ToolbarItems.Add(new ToolbarItem("Save", "", () =>
+            {
+                Save();
+            }));
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+
+            // The XAML starts the indicator running; the net effect here is that it is stopped
+            // whenever the page appears.
+            IsBusy.IsRunning = true;
+            IsBusy.IsRunning = false;
+        }
+
+        void Save_Clicked(object sender, EventArgs e)
+        {
+            Save();
+        }
+
+        async void QR_Clicked(object sender, EventArgs e)
+        {
+            var scanPage = new ZXingScannerPage();
+            scanPage.OnScanResult += (result) => {
+                // Stop scanning first so further frames don't raise more results while the modal
+                // is still closing.
+                scanPage.IsScanning = false;
+
+                // The scan result handler may run off the UI thread, so the entry update and the
+                // modal pop are marshalled to the main thread.
+                Device.BeginInvokeOnMainThread(() => {
+					QR_Entry.Text = result.Text;
+                    Application.Current.MainPage.Navigation.PopModalAsync();
+                });
+            };
+
+            await Application.Current.MainPage.Navigation.PushModalAsync(scanPage);
+        }
+
+        async void Save()
+        {
+            IsBusy.IsRunning = true;
+            var item = new Models.Vehicle();
+
+            item.Make = Make_Entry.Text;
+            item.Model = Model_Entry.Text;
+            // int.Parse throws on empty or non-numeric text and on null.
+            item.Year = int.Parse(Year_Entry.Text);
+            item.Color = Color_Entry.Text;
+            item.Plate = Plate_Entry.Text;
+            item.Vin = Vin_Entry.Text;
+            item.QRCode = QR_Entry.Text;
+
+            await App.RESTService.Post<Models.Vehicle>("api/Vehicles", JsonConvert.SerializeObject(item));
+
+            IsBusy.IsRunning = false;
+            // Navigation back happens only after the post has completed.
+            await Navigation.PopAsync();
+        }
+    }
+}
