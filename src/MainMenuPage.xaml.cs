@@ -30,7 +30,7 @@ namespace BelnoLin
                 Application.Current.Properties.Remove("Token");
                 Application.Current.Properties.Remove("TokenExpires");
                 Application.Current.Properties.Remove("UserId");
-                Application.Current.Properties.Remove("UserNm");
+                Application.Current.Properties.Remove("UserName");
                 Application.Current.Properties.Remove("UserEmail");
                 Application.Current.Properties.Remove("IsAdmin");
                 Application.Current.Properties.Remove("LastVehicle");

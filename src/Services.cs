@@ -8,7 +8,6 @@ using System;
 using System.Net;
 using System.Threading.Tasks;
 using Xamarin.Forms;
-using ZXing.Mobile;
 using ZXing.Net.Mobile.Forms;
 
 namespace BelnoLin

@@ -1,4 +1,3 @@
-using BelnoLin.Auth;
 using BelnoLin.Models;
 using BelnoLin.ViewModels;
 using Newtonsoft.Json;

@@ -58,12 +58,12 @@ namespace BelnoLin.Views.Inspections
                 SeeDefects_Button.IsVisible = false;
             }
 
-            Vehicle vehicle = null;
+            Models.Vehicle vehicle = null;
             if (inspection.Id == 0)
             {
                 // New inspections take their vehicle from the last vehicle stored in the
                 // application properties, while existing ones carry their own Vehicle object.
-                vehicle = await App.RESTService.Get<Vehicle>("api/Vehicles/" + Application.Current.Properties["LastVehicle"].ToString());
+                vehicle = await App.RESTService.Get<Models.Vehicle>("api/Vehicles/" + Application.Current.Properties["LastVehicle"].ToString());
 
                 
 

@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace BelnoLin.Views.Reports
 {
-    [XamlFilePath("Views/Reports/ReportsPage.xaml")]
     public partial class ReportsPage : ContentPage
     {
         public ReportsPage()

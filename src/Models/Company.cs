@@ -1,0 +1,9 @@
+namespace BelnoLin.Models
+{
+    /// <summary>
+    /// Company a work order belongs to.
+    /// </summary>
+    class Company
+    {
+    }
+}
