@@ -39,14 +39,15 @@ namespace BelnoLin.Views
             IsBusy.IsRunning = true;
 
             var inspection = BindingContext as Models.Inspection;
-            // Vehicle and User are cleared so the Inspection sent by the PUT below does not carry
-            // these objects.
-            inspection.Vehicle = null;
-            inspection.User = null;
             // A Defect Id of 0 means the defect is new: it is created, then linked to the
             // inspection. Otherwise only the defect is updated.
             if (inspection.Defect.Id == 0)
             {
+                // Vehicle and User are cleared so the Inspection sent by the PUT below does not carry
+                // these objects; an update of the defect alone keeps them for the inspection page
+                // it returns to.
+                inspection.Vehicle = null;
+                inspection.User = null;
                 var status = await CrossPermissions.Current.CheckPermissionStatusAsync(Permission.Location);
                 if (status != PermissionStatus.Granted)
                 {

@@ -305,8 +305,16 @@ class Table
     static JsonObject Merge(JsonObject row, JsonObject body)
     {
         foreach (var (key, value) in body)
-            if (!Owned.Contains(key)) row[key] = value?.DeepClone();
+            if (!Owned.Contains(key)) row[key] = Stored(key, value);
         return row;
+    }
+
+    // Times are stored in UTC, whatever zone the app wrote them in.
+    static JsonNode? Stored(string key, JsonNode? value)
+    {
+        if ((key.StartsWith("Date") || key.StartsWith("Time")) && value is JsonValue v && v.TryGetValue<DateTime>(out var time))
+            return time.Kind == DateTimeKind.Local ? time.ToUniversalTime() : DateTime.SpecifyKind(time, DateTimeKind.Utc);
+        return value?.DeepClone();
     }
 }
 

@@ -38,7 +38,7 @@ namespace Phone
             CrossGeolocator.Current.Position = null;
             CrossMedia.Current.PhotoPath = null;
 
-            ui = new UiThread(e => Print("CRASH " + e.GetType().Name + ": " + e.Message));
+            ui = new UiThread(Crashed);
             Device.PlatformServices = new PlatformServices(ui, Print);
             DependencyService.RegisterSingleton<ISystemResourcesProvider>(new SystemResources());
             DependencyService.RegisterSingleton<IDeserializer>(new PropertiesFile(propertiesPath));
@@ -64,7 +64,7 @@ namespace Phone
                     navigation.Popped += (s, e) => Shown(Top(), e.Page);
                     navigation.PoppedToRoot += (s, e) => Shown(Top(), e.Page);
                 }
-                app.MainPage.IsPlatformEnabled = true;
+                Top().IsPlatformEnabled = true;
                 Shown(app.MainPage, null);
             }, null);
             WaitIdle();
@@ -82,7 +82,7 @@ namespace Phone
                 ui.Send(_ =>
                 {
                     try { Execute(command, rest); }
-                    catch (Exception e) { Print("CRASH " + e.GetType().Name + ": " + e.Message); }
+                    catch (Exception e) { Crashed(e); }
                 }, null);
                 WaitIdle();
             }
@@ -114,6 +114,13 @@ namespace Phone
         void Print(string text)
         {
             lock (output) output.AppendLine(text);
+        }
+
+        // What would end the app on Android: printed, and the phone goes on.
+        void Crashed(Exception e)
+        {
+            while ((e is TargetInvocationException || e is TypeInitializationException) && e.InnerException != null) e = e.InnerException;
+            Print("CRASH " + e.GetType().Name + ": " + e.Message);
         }
 
         void WaitIdle()
@@ -203,7 +210,8 @@ namespace Phone
                     Row(page, name, value);
                     break;
                 case "back":
-                    if (app.MainPage.Navigation.ModalStack.Count > 0) app.MainPage.Navigation.PopModalAsync();
+                    if (dialogs.Count > 0) Answer(dialogs.Last() is AlertArguments alert ? alert.Cancel : ((ActionSheetArguments)dialogs.Last()).Cancel);
+                    else if (app.MainPage.Navigation.ModalStack.Count > 0) app.MainPage.Navigation.PopModalAsync();
                     else if (app.MainPage.Navigation.NavigationStack.Count > 1) app.MainPage.Navigation.PopAsync();
                     else Print("nothing to go back to");
                     break;
@@ -285,7 +293,8 @@ namespace Phone
 
         void Answer(string text)
         {
-            var dialog = dialogs.FirstOrDefault();
+            // The newest dialog is the one on top.
+            var dialog = dialogs.LastOrDefault();
             if (dialog is AlertArguments alert && (text == alert.Accept || text == alert.Cancel))
             {
                 dialogs.Remove(alert);

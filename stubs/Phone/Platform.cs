@@ -121,7 +121,7 @@ namespace Phone
         // No picture is drawn, so nothing is downloaded for an image.
         public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => Task.FromResult<Stream>(new MemoryStream());
 
-        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException("no isolated storage on the phone stand-in");
+        public IIsolatedStorageFile GetUserStoreForApplication() => new AppStore(Path.Combine(Path.GetTempPath(), "phone-app-store"));
 
         // The phone's browser or maps app.
         public void OpenUriAction(Uri uri) => print("OPEN " + uri.OriginalString);
@@ -153,6 +153,29 @@ namespace Phone
             timer?.Dispose();
             timer = null;
         }
+    }
+
+    /// <summary>The app's private storage (Xamarin.Forms keeps its image cache there): a folder.</summary>
+    class AppStore : IIsolatedStorageFile
+    {
+        readonly string root;
+
+        public AppStore(string root) => this.root = root;
+
+        string Full(string path) => Path.Combine(root, path);
+
+        public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(Full(path)));
+
+        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Full(path)));
+
+        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Full(path)));
+
+        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(Full(path))));
+
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
+
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) =>
+            Task.FromResult<Stream>(new FileStream(Full(path), mode, access, share));
     }
 
     class SystemResources : ISystemResourcesProvider

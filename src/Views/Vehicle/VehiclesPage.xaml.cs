@@ -29,6 +29,14 @@ namespace BelnoLin.Views.Vehicle
         {
             base.OnAppearing();
 
+            // A search or a scanned code stays applied when the page appears again, as it does
+            // when the scanner page closes over the matches.
+            if (!string.IsNullOrEmpty(SearchBar_Entry.Text))
+            {
+                Handle_SearchButtonPressed(this, System.EventArgs.Empty);
+                return;
+            }
+
             IsBusy.IsRunning = true;
 
             var results = await App.RESTService.Get<List<Models.Vehicle>>("api/Vehicles");

@@ -21,8 +21,9 @@ namespace BelnoLin.Views.WorkOrder
             {
                 ToolbarItems.Add(new ToolbarItem("Save", "", async () =>
                 {
-                    await Save();
-                    await Navigation.PopAsync();
+                    // The page stays open when Save was refused, so the entries can be corrected.
+                    if (await Save() != null)
+                        await Navigation.PopAsync();
                 }, ToolbarItemOrder.Default));
             }
         }
@@ -239,8 +240,8 @@ namespace BelnoLin.Views.WorkOrder
 
         private async void Save_Clicked(object sender, EventArgs e)
         {
-            await Save();
-            await Navigation.PopAsync();
+            if (await Save() != null)
+                await Navigation.PopAsync();
         }
 
         private async void Delete_Clicked(object sender, EventArgs e)
