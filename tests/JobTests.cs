@@ -13,7 +13,7 @@ namespace Tests
         static object Vehicle(string make, string qr) =>
             new { Make = make, Model = "Hilux", Year = 2020, Color = "Red", Plate = "P-" + qr, Vin = "V-" + qr, QRCode = qr };
 
-        static int Rows(string output) => output.Split('\n').Count(l => l.StartsWith("ROW "));
+        internal static string[] Rows(string output) => output.Split('\n').Where(l => l.StartsWith("ROW ")).ToArray();
 
         static JsonArray Inspections(Session s, string search = "") => s.Get("api/Inspections/Limited/?offset=0&limit=100&search=" + search).AsArray();
 
@@ -164,16 +164,16 @@ namespace Tests
             s.SignIn();
 
             var page = s.Run("answer No", "tap Inspections", "screen");
-            Assert.Equal(25, Rows(page));
+            Assert.Equal(25, Rows(page).Length);
             Assert.Contains("NextPage_Button = Next\n", page);
             Assert.Contains("PreviousPage_Button = Previous [disabled]", page);
             page = s.Run("tap Next", "screen");
-            Assert.Equal(2, Rows(page));
+            Assert.Equal(2, Rows(page).Length);
             Assert.Contains("NextPage_Button = Next [disabled]", page);
-            Assert.Equal(25, Rows(s.Run("tap Previous", "screen")));
+            Assert.Equal(25, Rows(s.Run("tap Previous", "screen")).Length);
 
             page = s.Run("type SearchBar_Entry othermake", "search SearchBar_Entry", "screen");
-            Assert.Contains("ROW 1: Admin", Assert.Single(page.Split('\n').Where(l => l.StartsWith("ROW "))));
+            Assert.Contains("ROW 1: Admin", Assert.Single(Rows(page)));
             Assert.Contains("Miles_Entry = 5", s.Run("row 1", "screen"));
             Assert.Contains("PAGE InspectionsPage", s.Run("type Miles_Entry 777", "tap Save", "screen"));
             Assert.Equal(777, (int)Assert.Single(Inspections(s, "othermake"))["Miles"]);
@@ -194,15 +194,15 @@ namespace Tests
             s.SignIn();
 
             var page = s.Run("answer No", "tap Work Orders", "screen");
-            Assert.Equal(25, Rows(page));
+            Assert.Equal(25, Rows(page).Length);
             page = s.Run("tap Next", "screen");
-            Assert.Equal(1, Rows(page));
+            Assert.Single(Rows(page));
             Assert.Contains("NextPage_Button = Next [disabled]", page);
             Assert.Contains("PreviousPage_Button = Previous\n", page);
-            Assert.Equal(25, Rows(s.Run("tap Previous", "screen")));
+            Assert.Equal(25, Rows(s.Run("tap Previous", "screen")).Length);
 
             page = s.Run("type SearchBar_Entry fragile", "search SearchBar_Entry", "screen");
-            Assert.Contains("WO#: WO-99", Assert.Single(page.Split('\n').Where(l => l.StartsWith("ROW "))));
+            Assert.Contains("WO#: WO-99", Assert.Single(Rows(page)));
             page = s.Run("row 1", "screen");
             Assert.Contains("PAGE EditWorkOrderPage", page);
             Assert.Contains("WorkOrderNum_Entry = WO-99", page);
@@ -262,13 +262,13 @@ namespace Tests
             s.Run("answer No", "tap Vehicles", "tap New Vehicle", "type Make_Entry Toyota", "type Model_Entry Hilux", "type Year_Entry 2020",
                 "type Color_Entry Red", "type Plate_Entry XYZ789", "tap Scan QR Code", "scan QR-T");
             Assert.Contains("QR_Entry = QR-T", s.Run("screen"));
-            Assert.Equal(2, Rows(s.Run("tap Save Vehicle", "screen")));
+            Assert.Equal(2, Rows(s.Run("tap Save Vehicle", "screen")).Length);
             Assert.Contains(s.Get("api/Vehicles").AsArray(), v => (string)v["QRCode"] == "QR-T" && (int)v["Year"] == 2020);
 
             var page = s.Run("type SearchBar_Entry toy", "search SearchBar_Entry", "screen");
-            Assert.Contains("ROW 1: Toyota Hilux 2020 Red", Assert.Single(page.Split('\n').Where(l => l.StartsWith("ROW "))));
+            Assert.Contains("ROW 1: Toyota Hilux 2020 Red", Assert.Single(Rows(page)));
             page = s.Run("tap Scan QR Code", "scan QR-F", "screen");
-            Assert.Contains("ROW 1: Ford", Assert.Single(page.Split('\n').Where(l => l.StartsWith("ROW "))));
+            Assert.Contains("ROW 1: Ford", Assert.Single(Rows(page)));
 
             s.Run("row 1", "type Color_Entry Blue", "tap Save Vehicle");
             Assert.Contains(s.Get("api/Vehicles").AsArray(), v => (string)v["Make"] == "Ford" && (string)v["Color"] == "Blue");
@@ -289,7 +289,7 @@ namespace Tests
             Assert.Contains("ROW 2: Dan Driver", page);
 
             page = s.Run("type SearchBar_Entry dan", "search SearchBar_Entry", "screen");
-            Assert.Contains("ROW 1: Dan Driver", Assert.Single(page.Split('\n').Where(l => l.StartsWith("ROW "))));
+            Assert.Contains("ROW 1: Dan Driver", Assert.Single(Rows(page)));
             Assert.Contains("UserName_Entry = driver1", s.Run("row 1", "screen"));
             s.Run("type Email_Entry dan@example.com", "tap Save User");
             Assert.Contains(s.Get("api/Account/AllUsers").AsArray(), u => (string)u["UserName"] == "driver1" && (string)u["Email"] == "dan@example.com");

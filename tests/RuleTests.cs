@@ -79,7 +79,7 @@ namespace Tests
             Assert.Contains("NextPage_Button = Next [disabled]", s.Run("answer No", "tap Inspections", "screen"));
             s.Post($"api/Inspections?vehicleId={vehicle}&userId={s.AdminId}", new { Miles = 24 });
             var page = s.Run("back", "answer No", "tap Inspections", "screen");
-            Assert.Equal(25, page.Split('\n').Count(l => l.StartsWith("ROW ")));
+            Assert.Equal(25, JobTests.Rows(page).Length);
             Assert.Contains("NextPage_Button = Next\n", page);
         }
     }
