@@ -99,13 +99,27 @@ app.MapPost("/api/Vehicles", (JsonObject body) => { lock (db) return Answer(db.V
 app.MapPut("/api/Vehicles/{id:int}", (int id, JsonObject body) => { lock (db) return Answer(db.Vehicles.Update(id, body)); });
 app.MapDelete("/api/Vehicles/{id:int}", (int id) => { lock (db) return Answer(db.Vehicles.Remove(id)); });
 
+// ---- inspections and work orders belong to a vehicle and a user, which answers carry nested ----
+JsonObject AddOwned(Table table, JsonObject body, int vehicleId, string userId)
+{
+    var row = table.Add(body);
+    row["VehicleId"] = vehicleId;
+    row["UserId"] = userId;
+    return row;
+}
+JsonObject WithOwners(JsonObject row)
+{
+    var o = row.DeepClone().AsObject();
+    o["User"] = db.Accounts.FirstOrDefault(a => a.Id == (string?)row["UserId"])?.Node();
+    o["Vehicle"] = db.Vehicles.Find((int?)row["VehicleId"])?.DeepClone();
+    return o;
+}
+
 // ---- inspections and defects ----
 JsonObject? InspectionOut(JsonObject? row)
 {
     if (row == null) return null;
-    var o = row.DeepClone().AsObject();
-    o["User"] = db.Accounts.FirstOrDefault(a => a.Id == (string?)row["UserId"])?.Node();
-    o["Vehicle"] = db.Vehicles.Find((int?)row["VehicleId"])?.DeepClone();
+    var o = WithOwners(row);
     o["Defect"] = db.Defects.Find((int?)row["Defect_Id"])?.DeepClone();
     return o;
 }
@@ -123,13 +137,7 @@ app.MapGet("/api/Inspections/TodayInspection", (int vehicleId, string userId) =>
 });
 app.MapPost("/api/Inspections", (int vehicleId, string userId, JsonObject body) =>
 {
-    lock (db)
-    {
-        var row = db.Inspections.Add(body);
-        row["VehicleId"] = vehicleId;
-        row["UserId"] = userId;
-        return Answer(InspectionOut(row));
-    }
+    lock (db) return Answer(InspectionOut(AddOwned(db.Inspections, body, vehicleId, userId)));
 });
 app.MapPut("/api/Inspections/{id:int}", (int id, JsonObject body) => { lock (db) return Answer(InspectionOut(db.Inspections.Update(id, body))); });
 app.MapDelete("/api/Inspections/{id:int}", (int id) => { lock (db) return Answer(db.Inspections.Remove(id)); });
@@ -140,10 +148,8 @@ app.MapPut("/api/Defects/{id:int}", (int id, JsonObject body) => { lock (db) ret
 JsonObject? WorkOrderOut(JsonObject? row)
 {
     if (row == null) return null;
-    var o = row.DeepClone().AsObject();
+    var o = WithOwners(row);
     var id = (int)row["Id"]!;
-    o["User"] = db.Accounts.FirstOrDefault(a => a.Id == (string?)row["UserId"])?.Node();
-    o["Vehicle"] = db.Vehicles.Find((int?)row["VehicleId"])?.DeepClone();
     o["Attachments"] = new JsonArray(db.Attachments.Where(a => a.WorkOrderId == id).Select(a => (JsonNode?)a.Node()).ToArray());
     return o;
 }
@@ -157,9 +163,7 @@ app.MapPost("/api/WorkOrders", (int vehicleId, string userId, JsonObject body) =
 {
     lock (db)
     {
-        var row = db.WorkOrders.Add(body);
-        row["VehicleId"] = vehicleId;
-        row["UserId"] = userId;
+        var row = AddOwned(db.WorkOrders, body, vehicleId, userId);
         row["TimeIn"] = row["DateAdded"]!.DeepClone();
         row["TimeOut"] = null;
         return Answer(WorkOrderOut(row));
