@@ -17,8 +17,11 @@ namespace BelnoLin
         async void Agree_Clicked(object sender, EventArgs e)
         {
             // The screen closes only after the post completes, so a failed post throws out of this
-            // async void handler and the page stays open.
+            // async void handler and the page stays open. Offline the post is not sent (it alerts
+            // instead), and the page stays open too.
             await App.RESTService.Post<object>("api/account/AgreementAccepted", "");
+            if (Services.DoIHaveInternet() == false)
+                return;
             await Navigation.PopModalAsync();
         }
     }

@@ -107,6 +107,9 @@ namespace BelnoLin
             if (t == null)
             {
                 IsBusy.IsRunning = false;
+                UserNm_Entry.IsEnabled = true;
+                Password_Entry.IsEnabled = true;
+                SignIn_Button.IsEnabled = true;
                 return;
             }
 

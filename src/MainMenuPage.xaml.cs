@@ -89,6 +89,13 @@ namespace BelnoLin
 
                     // Vehicle Detail
                     var Vehicle = await App.RESTService.Get<Vehicle>("api/Vehicles/" + Application.Current.Properties["LastVehicle"].ToString());
+                    // A vehicle that can't be loaded, such as one deleted since it was scanned,
+                    // changes no label and leaves work orders as set above.
+                    if (Vehicle == null)
+                    {
+                        IsBusy.IsRunning = false;
+                        return;
+                    }
                     Make_Label.Text = Vehicle.Make;
                     Model_Label.Text = Vehicle.Model;
                     Year_Label.Text = Vehicle.Year.ToString();

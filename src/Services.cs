@@ -23,8 +23,8 @@ namespace BelnoLin
                 // pops while the request runs.
                 scanPage.IsScanning = false;
 
-                // The scanned text goes into the query string as it stands, without URL encoding.
-                Vehicle vehicle = await App.RESTService.Get<Vehicle>("api/Vehicles/GetVehicleByQR?id=" + result.Text);
+                // The scanned text goes into the query string URL-encoded.
+                Vehicle vehicle = await App.RESTService.Get<Vehicle>("api/Vehicles/GetVehicleByQR?id=" + WebUtility.UrlEncode(result.Text));
                 if (vehicle != null)
                 {
                     Application.Current.Properties["LastVehicle"] = vehicle.Id;
@@ -40,13 +40,15 @@ namespace BelnoLin
                 }
                 else
                 {
-                    Device.BeginInvokeOnMainThread(() => {
-                        Application.Current.MainPage.DisplayAlert("Invalid Barcode", "Barcode # " + result.Text + " is not valid.", "OK");
+                    // Scanning starts again once the alert is closed, so another code can be read.
+                    Device.BeginInvokeOnMainThread(async () => {
+                        await Application.Current.MainPage.DisplayAlert("Invalid Barcode", "Barcode # " + result.Text + " is not valid.", "OK");
+                        scanPage.IsScanning = true;
                     });
                 }
             };
             // The scanner page is pushed, so a valid code pops it and returns to the caller; an
-            // invalid code keeps it open with scanning stopped.
+            // invalid code keeps it open.
             await Application.Current.MainPage.Navigation.PushAsync(scanPage);
         }
         public static bool AgreementUpToDate()

@@ -54,6 +54,7 @@ namespace Tests
             s.Post("api/Account/Register", new { UserName = "driver1", Password = "secret1", Enabled = true });
             s.Run("type UserNm_Entry driver1", "type Password_Entry secret1", "tap SignIn_Button");
             Assert.Contains("PAGE AgreementPage", s.Run("screen"));
+            Assert.Contains("PAGE AgreementPage", s.Run("offline", "tap Agree_Button", "answer OK", "online", "screen"));
             Assert.Contains("ALERT No vehicle selected", s.Run("tap Agree_Button"));
             Assert.Contains("PAGE MainMenuPage", s.Run("screen"));
             Assert.NotNull(s.Api(HttpMethod.Get, "api/account/userinfo", user: "driver1", password: "secret1")["LastAgreeDate"]);
@@ -77,14 +78,18 @@ namespace Tests
         public void SelectVehicleByQrCode()
         {
             using var s = new Session();
-            s.Post("api/Vehicles", Vehicle("Toyota", "QR-1"));
+            var vehicle = s.Post("api/Vehicles", Vehicle("Toyota", "QR 1&A#2"));
             s.SignIn();
             Assert.Contains("ALERT Invalid Barcode: Barcode # QR-9 is not valid.", s.SelectVehicle("QR-9"));
             s.Run("answer OK", "back");
-            Assert.Contains("ALERT Inspection Needed!", s.SelectVehicle("QR-1"));
+            Assert.Contains("ALERT Inspection Needed!", s.SelectVehicle("QR 1&A#2"));
             var screen = s.Run("screen");
             Assert.Contains("PAGE MainMenuPage", screen);
-            Assert.Contains("Make_Label = Toyota\nModel_Label = Hilux\nYear_Label = 2020\nColor_Label = Red\nPlate_Label = P-QR-1", screen);
+            Assert.Contains("Make_Label = Toyota\nModel_Label = Hilux\nYear_Label = 2020\nColor_Label = Red\nPlate_Label = P-QR 1&A#2", screen);
+
+            // A vehicle deleted since it was scanned: the menu appears again without it.
+            s.Api(HttpMethod.Delete, "api/Vehicles/" + vehicle["Id"]);
+            Assert.Contains("PAGE MainMenuPage", s.Run("answer No", "tap Reports", "back", "screen"));
         }
 
         [Fact]
@@ -117,7 +122,7 @@ namespace Tests
             Assert.Contains("ALERT Error Miles", s.Run("type Miles_Entry 12a", "tap Save"));
             s.Run(new[] { "answer OK", "type Miles_Entry 1200", "permission denied" }.Concat(Session.PassAll).ToArray());
             Assert.Contains("ALERT Location Denied", s.Run("tap Save"));
-            var output = s.Run("answer OK", "permission granted", "gps 18.2, -66.4", "tap Save", "screen");
+            var output = s.RunWithDecimalComma("answer OK", "permission granted", "gps 18.2, -66.4", "tap Save", "screen");
             Assert.Contains("PAGE MainMenuPage", output);
             Assert.DoesNotContain("Inspection Needed!", output);
 
@@ -134,19 +139,23 @@ namespace Tests
             s.Post("api/Vehicles", Vehicle("Toyota", "QR-1"));
             s.SignIn();
             s.SelectVehicle("QR-1");
-            s.Run(new[] { "answer Yes", "gps 18.2, -66.4", "type Miles_Entry 1200" }.Concat(Session.PassAll.SkipLast(1)).Append("tap Save").ToArray());
-            Assert.Contains("PAGE NewDefectPage", s.Run("screen"));
-            Assert.Contains("PAGE MainMenuPage", s.Run("toggle Ruidos_Switch on", "type Notes_Entry mirror broken", "tap Save_Button", "screen"));
+            s.Run(new[] { "answer Yes", "gps 18.2, -66.4", "type Miles_Entry 1200" }.Concat(Session.PassAll.SkipLast(1)).Append("offline").Append("tap Save").ToArray());
+            Assert.Contains("PAGE NewInspectionPage", s.Run("answer OK", "online", "screen"));
+            Assert.Contains("PAGE NewDefectPage", s.Run("tap Save", "screen"));
+            Assert.Contains("PAGE NewDefectPage", s.Run("toggle Ruidos_Switch on", "type Notes_Entry mirror broken", "offline", "tap Save_Button", "answer OK", "online", "screen"));
+            Assert.Contains("PAGE MainMenuPage", s.RunWithDecimalComma("tap Save_Button", "screen"));
 
             var inspection = Assert.Single(Inspections(s));
             var defectId = (int)inspection["Defect_Id"];
             Assert.Equal(defectId, (int)inspection["Defect"]["Id"]);
             Assert.True((bool)inspection["Defect"]["Ruidos"]);
             Assert.Equal("mirror broken", (string)inspection["Defect"]["Notes"]);
+            Assert.Equal("18.2, -66.4", (string)inspection["Defect"]["Location"]);
 
             s.Run("tap Inspections", "row 1", "tap See Defects");
             Assert.Contains("Ruidos_Switch = on", s.Run("screen"));
-            Assert.Contains("PAGE NewInspectionPage", s.Run("toggle Humeando_Switch on", "tap Save_Button", "screen"));
+            Assert.Contains("PAGE NewDefectPage", s.Run("toggle Humeando_Switch on", "offline", "tap Save_Button", "answer OK", "online", "screen"));
+            Assert.Contains("PAGE NewInspectionPage", s.Run("tap Save_Button", "screen"));
             inspection = Assert.Single(Inspections(s));
             Assert.Equal(defectId, (int)inspection["Defect_Id"]);
             Assert.True((bool)inspection["Defect"]["Humeando"]);
@@ -175,7 +184,8 @@ namespace Tests
             page = s.Run("type SearchBar_Entry othermake", "search SearchBar_Entry", "screen");
             Assert.Contains("ROW 1: Admin", Assert.Single(Rows(page)));
             Assert.Contains("Miles_Entry = 5", s.Run("row 1", "screen"));
-            Assert.Contains("PAGE InspectionsPage", s.Run("type Miles_Entry 777", "tap Save", "screen"));
+            Assert.Contains("PAGE NewInspectionPage", s.Run("type Miles_Entry 777", "offline", "tap Save", "answer OK", "online", "screen"));
+            Assert.Contains("PAGE InspectionsPage", s.Run("tap Save", "screen"));
             Assert.Equal(777, (int)Assert.Single(Inspections(s, "othermake"))["Miles"]);
 
             s.Run("row 1", "tap Delete Inspection", "answer Yes");
@@ -190,7 +200,7 @@ namespace Tests
             var vehicle = (int)s.Post("api/Vehicles", Vehicle("Toyota", "QR-1"))["Id"];
             for (int i = 1; i <= 25; i++)
                 s.Post($"api/WorkOrders?VehicleId={vehicle}&userId={s.AdminId}", new { Number = "WO-" + i });
-            s.Post($"api/WorkOrders?VehicleId={vehicle}&userId={s.AdminId}", new { Number = "WO-99", Notes = "fragile load" });
+            s.Post($"api/WorkOrders?VehicleId={vehicle}&userId={s.AdminId}", new { Number = "WO-99", Notes = "fragile load, O&M" });
             s.SignIn();
 
             var page = s.Run("answer No", "tap Work Orders", "screen");
@@ -203,6 +213,7 @@ namespace Tests
 
             page = s.Run("type SearchBar_Entry fragile", "search SearchBar_Entry", "screen");
             Assert.Contains("WO#: WO-99", Assert.Single(Rows(page)));
+            Assert.Contains("WO#: WO-99", Assert.Single(Rows(s.Run("type SearchBar_Entry O&M", "search SearchBar_Entry", "screen"))));
             page = s.Run("row 1", "screen");
             Assert.Contains("PAGE EditWorkOrderPage", page);
             Assert.Contains("WorkOrderNum_Entry = WO-99", page);
@@ -216,7 +227,11 @@ namespace Tests
             s.SignIn();
             s.SelectVehicle("QR-1");
             s.Run("answer No", "tap Work Orders", "tap New Work Order", "type WorkOrderNum_Entry WO-500");
-            Assert.Contains("ALERT Location", s.Run("type Location_Entry 91, 0", "tap Save Work Order"));
+            var photo = Path.GetTempFileName();
+            Assert.Contains("ALERT Location", s.Run("type Location_Entry 91, 0", "photo " + photo, "tap Add Attachment", "answer Take Photo"));
+            Assert.Contains("WorkOrderNum_Entry = WO-500", s.Run("answer OK", "screen"));
+            File.Delete(photo);
+            Assert.Contains("ALERT Location", s.Run("tap Save Work Order"));
             s.Run("answer OK", "type Location_Entry 18.2, -66.4", "toggle Delivery_Switch on", "toggle Pickup_Switch on");
             Assert.Contains("ALERT Work Order Type", s.Run("tap Save Work Order"));
             Assert.Contains("ROW 1: WO#: WO-500 - Delivery", s.Run("answer OK", "toggle Pickup_Switch off", "tap Save Work Order", "screen"));
@@ -259,9 +274,11 @@ namespace Tests
             using var s = new Session();
             s.Post("api/Vehicles", Vehicle("Ford", "QR-F"));
             s.SignIn();
-            s.Run("answer No", "tap Vehicles", "tap New Vehicle", "type Make_Entry Toyota", "type Model_Entry Hilux", "type Year_Entry 2020",
-                "type Color_Entry Red", "type Plate_Entry XYZ789", "tap Scan QR Code", "scan QR-T");
+            s.Run("answer No", "tap Vehicles", "search SearchBar_Entry", "tap New Vehicle", "type Make_Entry Toyota", "type Model_Entry Hilux");
+            Assert.Contains("ALERT Error Year", s.Run("tap Save Vehicle"));
+            s.Run("answer OK", "type Year_Entry 2020", "type Color_Entry Red", "type Plate_Entry XYZ789", "tap Scan QR Code", "scan QR-T");
             Assert.Contains("QR_Entry = QR-T", s.Run("screen"));
+            Assert.Contains("PAGE NewVehiclePage", s.Run("offline", "tap Save Vehicle", "answer OK", "online", "screen"));
             Assert.Equal(2, Rows(s.Run("tap Save Vehicle", "screen")).Length);
             Assert.Contains(s.Get("api/Vehicles").AsArray(), v => (string)v["QRCode"] == "QR-T" && (int)v["Year"] == 2020);
 
@@ -270,7 +287,8 @@ namespace Tests
             page = s.Run("tap Scan QR Code", "scan QR-F", "screen");
             Assert.Contains("ROW 1: Ford", Assert.Single(Rows(page)));
 
-            s.Run("row 1", "type Color_Entry Blue", "tap Save Vehicle");
+            Assert.Contains("PAGE EditVehiclePage", s.Run("row 1", "type Color_Entry Blue", "offline", "tap Save Vehicle", "answer OK", "online", "screen"));
+            s.Run("tap Save Vehicle");
             Assert.Contains(s.Get("api/Vehicles").AsArray(), v => (string)v["Make"] == "Ford" && (string)v["Color"] == "Blue");
             Assert.Contains("PAGE VehiclesPage", s.Run("row 1", "tap Delete Vehicle", "screen"));
             Assert.Equal("Toyota", (string)Assert.Single(s.Get("api/Vehicles").AsArray())["Make"]);
@@ -284,8 +302,9 @@ namespace Tests
             s.Run("answer No", "tap Users", "tap Add new user");
             Assert.Contains("ALERT Error in user name!", s.Run("type UserName_Entry abc", "tap Save User"));
             Assert.Contains("ALERT Error in password!", s.Run("answer OK", "type UserName_Entry driver1", "type Password_Entry abc", "tap Save User"));
-            var page = s.Run("answer OK", "type Password_Entry secret1", "type Name_Entry Dan", "type LastName_Entry Driver",
-                "toggle Enabled_Switch on", "tap Save User", "screen");
+            s.Run("answer OK", "type Password_Entry secret1", "type Name_Entry Dan", "type LastName_Entry Driver", "toggle Enabled_Switch on");
+            Assert.Contains("PAGE NewUserPage", s.Run("offline", "tap Save User", "answer OK", "online", "screen"));
+            var page = s.Run("tap Save User", "screen");
             Assert.Contains("ROW 2: Dan Driver", page);
 
             page = s.Run("type SearchBar_Entry dan", "search SearchBar_Entry", "screen");

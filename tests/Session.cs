@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Collections.Generic;
 using System.Linq;
@@ -69,6 +70,16 @@ namespace Tests
             Assert.DoesNotContain("CRASH", output);
             Assert.DoesNotContain("still busy", output);
             return output;
+        }
+
+        /// <summary>Runs the commands on a phone whose culture writes numbers with a decimal comma.</summary>
+        public string RunWithDecimalComma(params string[] lines)
+        {
+            var comma = (CultureInfo)CultureInfo.CurrentCulture.Clone();
+            comma.NumberFormat.NumberDecimalSeparator = ",";
+            CultureInfo.DefaultThreadCurrentCulture = comma;
+            try { return Run(lines); }
+            finally { CultureInfo.DefaultThreadCurrentCulture = null; }
         }
 
         /// <summary>The phone is switched off and on again with the same properties file.</summary>

@@ -12,8 +12,8 @@ using BelnoLin.Models;
 namespace BelnoLin.HTTPClient
 {
     /// <summary>
-    /// Wraps one shared HttpClient for every API call, so the Authorization and Accept default
-    /// headers set in one call stay on the client for the next.
+    /// Wraps one shared HttpClient for every API call, so the Authorization default header set in
+    /// one call stays on the client for the next. The Accept header is set once, here.
     /// </summary>
     public class RESTService
     {
@@ -24,6 +24,7 @@ namespace BelnoLin.HTTPClient
             // Five minutes, so large attachment uploads and slow report queries are not cut off by
             // the 100-second default.
             client.Timeout = TimeSpan.FromSeconds(300);
+            client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
         }
 
         /// <summary>
@@ -151,7 +152,6 @@ namespace BelnoLin.HTTPClient
             }
 
 
-            client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
             List<KeyValuePair<string, string>> lstparms = new List<KeyValuePair<string, string>>();
             lstparms.Add(new KeyValuePair<string, string>("username", username));
             lstparms.Add(new KeyValuePair<string, string>("password", password));
@@ -177,7 +177,6 @@ namespace BelnoLin.HTTPClient
                 return null;
             }
 
-            client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
             string token = Application.Current.Properties["Token"].ToString();
             var content = "application/json";
             client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
@@ -200,7 +199,6 @@ namespace BelnoLin.HTTPClient
 
                 return null;
             }
-            client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
             string token = Application.Current.Properties["Token"].ToString();
             var content = "application/json";
             client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
@@ -223,7 +221,6 @@ namespace BelnoLin.HTTPClient
 
                 return null;
             }
-            client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
             string token = Application.Current.Properties["Token"].ToString();
             client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
             HttpResponseMessage response = await client.DeleteAsync(Constants.apiUrl + url);
@@ -245,7 +242,6 @@ namespace BelnoLin.HTTPClient
 
                 return null;
             }
-            client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
             string token = Application.Current.Properties["Token"].ToString();
             client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
             HttpResponseMessage modelResponse = await client.GetAsync(Constants.apiUrl + url);

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using BelnoLin.Models;
 using Newtonsoft.Json;
 using Xamarin.Forms;
@@ -75,17 +76,24 @@ namespace BelnoLin.Views
                     }
                     else
                     {
-                        // Location is stored as "latitude, longitude" text using the current
-                        // culture's number format.
-                        inspection.Defect.Location = position.Latitude.ToString() + ", " + position.Longitude.ToString();
+                        // Location is stored as "latitude, longitude" text with a decimal point,
+                        // whatever the device's culture.
+                        inspection.Defect.Location = position.Latitude.ToString(CultureInfo.InvariantCulture) + ", " + position.Longitude.ToString(CultureInfo.InvariantCulture);
                     }
                 }
                 else if (status != PermissionStatus.Unknown)
                 {
                     await DisplayAlert("Location Denied", "Can not continue, try again.", "OK");
+                    IsBusy.IsRunning = false;
+                    return;
                 }
 
                 var defectResult = await App.RESTService.Post<Defect>("api/Defects/", JsonConvert.SerializeObject(inspection.Defect));
+                if (defectResult == null)
+                {
+                    IsBusy.IsRunning = false;
+                    return;
+                }
                 // User is cleared on the returned defect before it is embedded in the inspection
                 // PUT.
                 defectResult.User = null;
@@ -93,12 +101,14 @@ namespace BelnoLin.Views
                 inspection.Defect = defectResult;
                 await App.RESTService.Put<Inspection>("api/Inspections/" + inspection.Id, JsonConvert.SerializeObject(inspection));
             }
-            else
+            else if (await App.RESTService.Put<Defect>("api/Defects/" + inspection.Defect.Id, JsonConvert.SerializeObject(inspection.Defect)) == null)
             {
-                await App.RESTService.Put<Defect>("api/Defects/" + inspection.Defect.Id, JsonConvert.SerializeObject(inspection.Defect));
+                IsBusy.IsRunning = false;
+                return;
             }
 
-            // The busy indicator is reset and the page popped only when no step above has thrown.
+            // The busy indicator is reset and the page popped only when no step above has thrown
+            // or returned early.
             IsBusy.IsRunning = false;
 
             await Navigation.PopAsync();

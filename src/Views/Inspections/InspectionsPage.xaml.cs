@@ -3,6 +3,7 @@ using BelnoLin.ViewModels;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using System.Net;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 
@@ -49,9 +50,9 @@ namespace BelnoLin.Views.Inspections
 
         private async Task<List<Inspection>> GetInspections()
         {
-            // The offset, limit and search text go straight into the query string; the server
+            // The offset, limit and URL-encoded search text go into the query string; the server
             // returns one page of at most limit rows.
-            var inspections = await App.RESTService.Get<List<Inspection>>("api/Inspections/Limited/?offset=" + offset + "&limit=" + limit + "&search=" + search);
+            var inspections = await App.RESTService.Get<List<Inspection>>("api/Inspections/Limited/?offset=" + offset + "&limit=" + limit + "&search=" + WebUtility.UrlEncode(search));
 
             // A null result means no data came back. Binding null empties the list and leaves the
             // paging buttons as they were.
@@ -70,10 +71,10 @@ namespace BelnoLin.Views.Inspections
             }
 
             //turn off next page button when on the last page
-            if (inspections.Count % 25 != 0)
+            if (inspections.Count % 25 != 0 || inspections.Count == 0)
             {
-                // A page shorter than 25 rows is taken as the last page, for example 13 rows at
-                // offset 50.
+                // A page shorter than 25 rows, or an empty one, is taken as the last page, for
+                // example 13 rows at offset 50.
                 NextPage_Button.IsEnabled = false;
             } else
             {
@@ -95,6 +96,9 @@ namespace BelnoLin.Views.Inspections
         private async void Handle_ItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
             var inspection = e.SelectedItem as Inspection;
+            // A cleared selection raises this event with a null item, which is ignored here.
+            if (inspection == null)
+                return;
 
             IsBusy.IsRunning = true;
             var nip = new NewInspectionPage();

@@ -5,6 +5,7 @@ using Plugin.Geolocator.Abstractions;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
 using System;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -152,9 +153,9 @@ namespace BelnoLin.Views.Inspections
                         return;
                     }
 
-                    // Stored as "latitude, longitude" text built with the current culture's number
-                    // format.
-                    inspection.Location = position.Latitude.ToString() + ", " + position.Longitude.ToString();
+                    // Stored as "latitude, longitude" text with a decimal point, whatever the
+                    // device's culture, so directions can read it back.
+                    inspection.Location = position.Latitude.ToString(CultureInfo.InvariantCulture) + ", " + position.Longitude.ToString(CultureInfo.InvariantCulture);
 
                 }
                 else
@@ -175,6 +176,12 @@ namespace BelnoLin.Views.Inspections
                 inspection.Signed = true;
 
                 var inspectionResult = await App.RESTService.Post<Inspection>("api/Inspections?vehicleId=" + Application.Current.Properties["LastVehicle"].ToString() + "&userId=" + Application.Current.Properties["UserId"].ToString(), JsonConvert.SerializeObject(inspection));
+                // Nothing was saved, so the page stays open for another try.
+                if (inspectionResult == null)
+                {
+                    EnablePage(true);
+                    return;
+                }
 
 
                 // Any switch left off counts as a failed item, so the driver must fill in a defect
@@ -211,7 +218,11 @@ namespace BelnoLin.Views.Inspections
                 inspection.Defect = null;
 
                
-                await App.RESTService.Put<Inspection>("api/Inspections/" + inspection.Id, JsonConvert.SerializeObject(inspection));                             
+                if (await App.RESTService.Put<Inspection>("api/Inspections/" + inspection.Id, JsonConvert.SerializeObject(inspection)) == null)
+                {
+                    EnablePage(true);
+                    return;
+                }
 
                 await Navigation.PopAsync();
                 

@@ -60,12 +60,16 @@ namespace BelnoLin.Views.Users
 
             // A user without an Id has never been saved, so it is registered; otherwise the
             // existing record is updated by Id.
+            User result;
             if (string.IsNullOrEmpty(user.Id))
-                await App.RESTService.Post<User>("api/Account/Register", JsonConvert.SerializeObject(user));
+                result = await App.RESTService.Post<User>("api/Account/Register", JsonConvert.SerializeObject(user));
             else
-                await App.RESTService.Put<User>("api/Account/UpdateUser?id=" + user.Id, JsonConvert.SerializeObject(user));
+                result = await App.RESTService.Put<User>("api/Account/UpdateUser?id=" + user.Id, JsonConvert.SerializeObject(user));
 
             EnablePage(true);
+            // A null result keeps the user on the page so the save can be retried.
+            if (result == null)
+                return;
             await Navigation.PopAsync();
         }
 
@@ -85,6 +89,7 @@ namespace BelnoLin.Views.Users
             Admin_Switch.IsEnabled = value;
 
             Save_Button.IsEnabled = value;
+            ToolbarItems[0].IsEnabled = value;
             Enabled_Switch.IsEnabled = value;
 
             if (value)

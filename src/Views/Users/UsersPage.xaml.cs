@@ -107,6 +107,12 @@ namespace BelnoLin.Views.Users
             // SelectedItem is passed as is, so the edit page works on the same User instance shown
             // in the list.
             var user = e.SelectedItem as User;
+            // A cleared selection raises this event with a null item, which is ignored here.
+            if (user == null)
+            {
+                IsBusy.IsRunning = false;
+                return;
+            }
             var newUserPage = new NewUserPage();
             newUserPage.BindingContext = user;
 

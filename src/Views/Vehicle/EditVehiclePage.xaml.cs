@@ -92,13 +92,15 @@ namespace BelnoLin.Views.Vehicle
 
 			var item = BindingContext as Models.Vehicle;
 
-			await App.RESTService.Put<Models.Vehicle>("api/Vehicles/" + item.Id.ToString(), Newtonsoft.Json.JsonConvert.SerializeObject(item));
+			var result = await App.RESTService.Put<Models.Vehicle>("api/Vehicles/" + item.Id.ToString(), Newtonsoft.Json.JsonConvert.SerializeObject(item));
 
 			// Stop IsBusy
 			IsBusy.IsRunning = false;
 
-			// Pops even if the Put failed, because the result is never checked, so a failed save
-			// still leaves the page and only the bound object holds the edits.
+			// A null result keeps the user on the page with the edits, so the save can be retried.
+			if (result == null)
+				return;
+
 			await Navigation.PopAsync();
 		}
 	}

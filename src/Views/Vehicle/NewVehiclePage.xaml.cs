@@ -59,16 +59,26 @@ namespace BelnoLin.Views.Vehicle
 
             item.Make = Make_Entry.Text;
             item.Model = Model_Entry.Text;
-            // int.Parse throws on empty or non-numeric text and on null.
-            item.Year = int.Parse(Year_Entry.Text);
+            // An empty or non-numeric year is refused, so the entries stay for a correction.
+            if (!int.TryParse(Year_Entry.Text, out int year))
+            {
+                await DisplayAlert("Error Year", "The year has incorrect format. Ex. 2020", "OK");
+                IsBusy.IsRunning = false;
+                return;
+            }
+            item.Year = year;
             item.Color = Color_Entry.Text;
             item.Plate = Plate_Entry.Text;
             item.Vin = Vin_Entry.Text;
             item.QRCode = QR_Entry.Text;
 
-            await App.RESTService.Post<Models.Vehicle>("api/Vehicles", JsonConvert.SerializeObject(item));
+            var result = await App.RESTService.Post<Models.Vehicle>("api/Vehicles", JsonConvert.SerializeObject(item));
 
             IsBusy.IsRunning = false;
+            // A null result keeps the user on the page so the save can be retried.
+            if (result == null)
+                return;
+
             // Navigation back happens only after the post has completed.
             await Navigation.PopAsync();
         }

@@ -94,10 +94,15 @@ namespace BelnoLin.Views.WorkOrder
                 {
                     // An attachment must reference a stored order, so an unsaved order (Id 0) is
                     // posted first. The page is then rebound to the server's copy so later saves
-                    // use its Id.
+                    // use its Id; a refused or failed save keeps the entries and uploads nothing.
                     if (workorder.Id == 0)
                     {
                         var newworkorder = await Save();
+                        if (newworkorder == null)
+                        {
+                            EnablePage(true);
+                            return;
+                        }
                         this.BindingContext = newworkorder;
                         workorder = newworkorder;
                     }
@@ -106,8 +111,10 @@ namespace BelnoLin.Views.WorkOrder
                     // joined to the documents URL when the item is tapped.
                     var attachment = new Attachment() { Name = Guid.NewGuid().ToString() + ".jpg", WorkOrder = workorder };
 
-                    var stream = file.GetStream();
-                    await App.RESTService.PostFile<Attachment>(stream, JsonConvert.SerializeObject(attachment));
+                    using (var stream = file.GetStream())
+                    {
+                        await App.RESTService.PostFile<Attachment>(stream, JsonConvert.SerializeObject(attachment));
+                    }
                 }
             }
 
@@ -134,14 +141,21 @@ namespace BelnoLin.Views.WorkOrder
                     if (workorder.Id == 0)
                     {
                         var newworkorder = await Save();
+                        if (newworkorder == null)
+                        {
+                            EnablePage(true);
+                            return;
+                        }
                         this.BindingContext = newworkorder;
                         workorder = newworkorder;
                     }
 
                     var attachment = new Attachment() { Name = Guid.NewGuid().ToString() + ".jpg", WorkOrder = workorder };
 
-                    var stream = file.GetStream();
-                    await App.RESTService.PostFile<Attachment>(stream, JsonConvert.SerializeObject(attachment));
+                    using (var stream = file.GetStream())
+                    {
+                        await App.RESTService.PostFile<Attachment>(stream, JsonConvert.SerializeObject(attachment));
+                    }
                 }
             }
 

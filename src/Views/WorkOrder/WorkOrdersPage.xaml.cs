@@ -1,6 +1,7 @@
 using BelnoLin.Models;
 using System;
 using System.Collections.Generic;
+using System.Net;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -47,9 +48,9 @@ namespace BelnoLin.Views.WorkOrder
 
         private async Task<List<Models.WorkOrder>> GetWorkOrders()
         {
-            // Query string is built from the current offset, limit and search; a null search is
-            // sent as an empty value.
-            var WorkOrders = await App.RESTService.Get<List<Models.WorkOrder>>($"api/WorkOrders/Limited/?offset=" + offset + "&limit=" + limit + "&search=" + search);
+            // Query string is built from the current offset, limit and URL-encoded search; a null
+            // search is sent as an empty value.
+            var WorkOrders = await App.RESTService.Get<List<Models.WorkOrder>>($"api/WorkOrders/Limited/?offset=" + offset + "&limit=" + limit + "&search=" + WebUtility.UrlEncode(search));
 
             // A null result leaves the binding context null, which empties the list, and leaves
             // the paging buttons as they were.
@@ -84,9 +85,9 @@ namespace BelnoLin.Views.WorkOrder
                 }
 
                 // A full page of 25 may be followed by more rows, so Next stays enabled; any
-                // partial count means the last page was reached. An exact multiple of 25 at the
-                // end still enables Next, which then loads an empty page.
-                if ((WorkOrders.Count % 25) != 0)
+                // partial or empty page means the last page was reached. An exact multiple of 25
+                // at the end still enables Next, which then loads an empty page.
+                if ((WorkOrders.Count % 25) != 0 || WorkOrders.Count == 0)
                 {
                     NextPage_Button.IsEnabled = false;
                 }
@@ -199,6 +200,12 @@ namespace BelnoLin.Views.WorkOrder
         {
             IsBusy.IsRunning = true;
             var WorkOrder = e.SelectedItem as Models.WorkOrder;
+            // A cleared selection raises this event with a null item, which is ignored here.
+            if (WorkOrder == null)
+            {
+                IsBusy.IsRunning = false;
+                return;
+            }
             var editPage = new EditWorkOrderPage { BindingContext = WorkOrder };
             IsBusy.IsRunning = false;
             await Navigation.PushAsync(editPage);
