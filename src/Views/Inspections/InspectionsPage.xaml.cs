@@ -71,7 +71,7 @@ namespace BelnoLin.Views.Inspections
             }
 
             //turn off next page button when on the last page
-            if (inspections.Count % 25 != 0 || inspections.Count == 0)
+            if (inspections.Count % limit != 0 || inspections.Count == 0)
             {
                 // A page shorter than 25 rows, or an empty one, is taken as the last page, for
                 // example 13 rows at offset 50.
@@ -120,7 +120,7 @@ namespace BelnoLin.Views.Inspections
         private async void NextPage_Clicked(object sender, EventArgs e)
         {
             IsBusy.IsRunning = true;
-            offset += 25;
+            offset += limit;
             BindingContext = await GetInspections();
             var list = BindingContext as List<Inspection>;
             if (list != null && list.Count > 0)
@@ -135,7 +135,7 @@ namespace BelnoLin.Views.Inspections
         private async void PreviousPage_Clicked(object sender, EventArgs e)
         {
             IsBusy.IsRunning = true;
-            offset -= 25;
+            offset -= limit;
             // This clamp keeps Previous from requesting a negative offset.
             if (offset < 0) offset = 0;
             BindingContext = await GetInspections();

@@ -87,7 +87,7 @@ namespace BelnoLin.Views.WorkOrder
                 // A full page of 25 may be followed by more rows, so Next stays enabled; any
                 // partial or empty page means the last page was reached. An exact multiple of 25
                 // at the end still enables Next, which then loads an empty page.
-                if ((WorkOrders.Count % 25) != 0 || WorkOrders.Count == 0)
+                if ((WorkOrders.Count % limit) != 0 || WorkOrders.Count == 0)
                 {
                     NextPage_Button.IsEnabled = false;
                 }
@@ -112,8 +112,8 @@ namespace BelnoLin.Views.WorkOrder
         private async void NextPage_Clicked(object sender, System.EventArgs e)
         {
             IsBusy.IsRunning = true;
-            // The page step is 25 to match the page size checked against the result count.
-            offset += 25;
+            // The page step is the page size checked against the result count.
+            offset += limit;
 
             this.BindingContext = await GetWorkOrders();
 
@@ -135,7 +135,7 @@ namespace BelnoLin.Views.WorkOrder
         {
             IsBusy.IsRunning = true;
             // Clamped at zero so repeated Previous clicks never request a negative offset.
-            offset -= 25;
+            offset -= limit;
 
             if (offset < 0)
             {
