@@ -67,23 +67,19 @@ namespace BelnoLin.HTTPClient
             // If none is set, the file goes up with no owner field.
             if (attachment.WorkOrder != null)
             {
-                StringContent woId = new StringContent(attachment.WorkOrder.Id.ToString());
-                formData.Add(woId, "WorkOrderId");
+                formData.Add(new StringContent(attachment.WorkOrder.Id.ToString()), "WorkOrderId");
             }
             else if (attachment.Vehicle != null)
             {
-                StringContent vId = new StringContent(attachment.Vehicle.Id.ToString());
-                formData.Add(vId, "VehicleId");
+                formData.Add(new StringContent(attachment.Vehicle.Id.ToString()), "VehicleId");
             }
             else if (attachment.User != null)
             {
-                StringContent uId = new StringContent(attachment.User.Id.ToString());
-                formData.Add(uId, "UserId");
+                formData.Add(new StringContent(attachment.User.Id.ToString()), "UserId");
             }
             else if (attachment.Defect != null)
             {
-                StringContent dId = new StringContent(attachment.Defect.Id.ToString());
-                formData.Add(dId, "DefectId");
+                formData.Add(new StringContent(attachment.Defect.Id.ToString()), "DefectId");
             }
 
             client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
@@ -178,9 +174,8 @@ namespace BelnoLin.HTTPClient
             }
 
             string token = Application.Current.Properties["Token"].ToString();
-            var content = "application/json";
             client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
-            HttpResponseMessage response = await client.PostAsync(Constants.apiUrl + url, new StringContent(jsonstring, System.Text.Encoding.UTF8, content));
+            HttpResponseMessage response = await client.PostAsync(Constants.apiUrl + url, new StringContent(jsonstring, System.Text.Encoding.UTF8, "application/json"));
             var responseString = response.Content.ReadAsStringAsync().Result;
             return JsonConvert.DeserializeObject<T>(responseString);
         }
@@ -200,9 +195,8 @@ namespace BelnoLin.HTTPClient
                 return null;
             }
             string token = Application.Current.Properties["Token"].ToString();
-            var content = "application/json";
             client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
-            HttpResponseMessage response = await client.PutAsync(Constants.apiUrl + url, new StringContent(jsonstring, System.Text.Encoding.UTF8, content));
+            HttpResponseMessage response = await client.PutAsync(Constants.apiUrl + url, new StringContent(jsonstring, System.Text.Encoding.UTF8, "application/json"));
             var responseString = response.Content.ReadAsStringAsync().Result;
 
             return JsonConvert.DeserializeObject<T>(responseString);

@@ -125,9 +125,8 @@ namespace BelnoLin.Views.Inspections
             var list = BindingContext as List<Inspection>;
             if (list != null && list.Count > 0)
             {
-                Inspection ci_object = list[0];
                 // This brings the first row into view without animation after the page changes.
-                InspectionsList.ScrollTo(ci_object, ScrollToPosition.End, false);
+                InspectionsList.ScrollTo(list[0], ScrollToPosition.End, false);
             }
             IsBusy.IsRunning = false;
         }
@@ -142,8 +141,7 @@ namespace BelnoLin.Views.Inspections
             var list = BindingContext as List<Inspection>;
             if (list != null && list.Count > 0)
             {
-                Inspection ci_object = list[0];
-                InspectionsList.ScrollTo(ci_object, ScrollToPosition.End, false);
+                InspectionsList.ScrollTo(list[0], ScrollToPosition.End, false);
             }
             IsBusy.IsRunning = false;
         }

@@ -171,8 +171,7 @@ namespace BelnoLin.Views.Inspections
 
                 // Miles and Signed are set only for new inspections; existing ones are sent back
                 // with whatever the binding already holds.
-                var m = int.Parse(Miles_Entry.Text);
-                inspection.Miles = m;
+                inspection.Miles = int.Parse(Miles_Entry.Text);
                 inspection.Signed = true;
 
                 var inspectionResult = await App.RESTService.Post<Inspection>("api/Inspections?vehicleId=" + Application.Current.Properties["LastVehicle"].ToString() + "&userId=" + Application.Current.Properties["UserId"].ToString(), JsonConvert.SerializeObject(inspection));

@@ -180,7 +180,7 @@ namespace BelnoLin.Views.WorkOrder
 
             // The timeOut=true query flag is what closes the order on the server. Related objects
             // are cleared first so they are not sent along with it.
-            var updatedWorkOrder = await App.RESTService.Put<Models.WorkOrder>("api/WorkOrders/" + workorder.Id.ToString() + "?timeOut=true", JsonConvert.SerializeObject(workorder));
+            await App.RESTService.Put<Models.WorkOrder>("api/WorkOrders/" + workorder.Id.ToString() + "?timeOut=true", JsonConvert.SerializeObject(workorder));
 
             EnablePage(true);
             await Navigation.PopAsync();

@@ -121,11 +121,9 @@ namespace BelnoLin.Views.WorkOrder
 
             if (workOrders != null && workOrders.Count > 0)
             {
-                var scrollToWorkOrder = workOrders[0];
-
                 // The list is scrolled back to its first entry after a page change, since the
                 // previous scroll position no longer applies.
-                WorkOrdersList.ScrollTo(scrollToWorkOrder, ScrollToPosition.End, false);
+                WorkOrdersList.ScrollTo(workOrders[0], ScrollToPosition.End, false);
             }
 
             IsBusy.IsRunning = false;
@@ -148,9 +146,7 @@ namespace BelnoLin.Views.WorkOrder
 
             if (workOrders != null && workOrders.Count > 0)
             {
-                var scrollToWorkOrder = workOrders[0];
-
-                WorkOrdersList.ScrollTo(scrollToWorkOrder, ScrollToPosition.End, false);
+                WorkOrdersList.ScrollTo(workOrders[0], ScrollToPosition.End, false);
             }
 
             IsBusy.IsRunning = false;
