@@ -24,11 +24,11 @@ namespace BelnoLin.Views.Inspections
                 //new inspection
                 if(Application.Current.Properties.ContainsKey("LastVehicle"))
                 {
-                    var nip = new NewInspectionPage();
+                    var newInspectionPage = new NewInspectionPage();
                     // An empty Inspection opens the same page used for editing in a new state.
-                    nip.BindingContext = new Inspection();
+                    newInspectionPage.BindingContext = new Inspection();
                     IsBusy.IsRunning = false;
-                    await this.Navigation.PushAsync(nip);
+                    await this.Navigation.PushAsync(newInspectionPage);
                 } else
                 {
                     await DisplayAlert("Select a vehicle", "You must select a vehicle to add a new inspection.", "OK");
@@ -101,10 +101,10 @@ namespace BelnoLin.Views.Inspections
                 return;
 
             IsBusy.IsRunning = true;
-            var nip = new NewInspectionPage();
-            nip.BindingContext = inspection;
+            var newInspectionPage = new NewInspectionPage();
+            newInspectionPage.BindingContext = inspection;
             IsBusy.IsRunning = false;
-            await this.Navigation.PushAsync(nip);
+            await this.Navigation.PushAsync(newInspectionPage);
         }
 
         private async void Handle_SearchButtonPressed(object sender, EventArgs e)
